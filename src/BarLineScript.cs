@@ -1,0 +1,7 @@
+/// <summary>
+/// Marker type that uses NoteScript's behaviour unchanged.
+/// </summary>
+public class BarLineScript : NoteScript
+{
+
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BpmScript : MonoBehaviour
+{
+    private int MIN_NUM = 1;
+    private int MAX_NUM = 1000;
+
+    public InputField input;
+    public int bpm { get; set; }
+
+    void Start()
+    {
+        OnChangeBpm();
+    }
+
+    /// <summary>
+    /// Clamps to 1..1000 and writes the clamped value back, so the field always shows the value in
+    /// use.
+    /// </summary>
+    public void SetBpm(int bpm)
+    {
+        if (bpm < MIN_NUM)
+        {
+            bpm = MIN_NUM;
+        }
+        if (bpm > MAX_NUM)
+        {
+            bpm = MAX_NUM;
+        }
+        input.text = bpm.ToString();
+        this.bpm = bpm;
+    }
+
+    /// <summary>
+    /// int.Parse throws on empty or non-numeric text.
+    /// </summary>
+    public void OnChangeBpm()
+    {
+        SetBpm(int.Parse(input.text));
+    }
+}
