@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UniRx;
 
@@ -150,16 +149,16 @@ public class KeyConfigPanelScript : MonoBehaviour
 
   void SetPanelActive()
   {
-    // RIGHT shows only the left panel, the same as SP.
+    // _2P shows only the left panel, the same as _1P.
     switch (configScript.playSide.Value)
     {
-      case PlaySide.RIGHT:
+      case PlaySide._2P:
         {
           leftPanel.SetActive(true);
           rightPanel.SetActive(false);
           break;
         }
-      case PlaySide.SP:
+      case PlaySide._1P:
         {
           leftPanel.SetActive(true);
           rightPanel.SetActive(false);

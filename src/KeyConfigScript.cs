@@ -17,21 +17,21 @@ public class KeyConfigScript : MonoBehaviour
         new Dictionary<PlaySide, List<LaneKeyMap>>
         {
             {
-                PlaySide.SINGLE, new List<LaneKeyMap>
+                PlaySide._1P, new List<LaneKeyMap>
                 {
                     new LaneKeyMap
                     {
-                        {Lane.A, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
-                        {Lane.S, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
-                        {Lane.D, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
-                        {Lane.F, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
-                        {Lane.J, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
-                        {Lane.K, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
-                        {Lane.L, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
+                        {Lane.KEY1, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
+                        {Lane.KEY2, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
+                        {Lane.KEY3, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
+                        {Lane.KEY4, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
+                        {Lane.KEY5, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
+                        {Lane.KEY6, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
+                        {Lane.KEY7, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
                         {
-                            // On SINGLE the X axis in its UP direction drives SCRATCH_1 and DOWN
-                            // drives SCRATCH_2.
-                            Lane.SCRATCH_1,
+                            // On _1P the X axis in its UP direction drives SCRATCH1 and DOWN
+                            // drives SCRATCH2.
+                            Lane.SCRATCH1,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -39,7 +39,7 @@ public class KeyConfigScript : MonoBehaviour
                             }
                         },
                         {
-                            Lane.SCRATCH_2,
+                            Lane.SCRATCH2,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -55,17 +55,17 @@ public class KeyConfigScript : MonoBehaviour
                 {
                     new LaneKeyMap
                     {
-                        {Lane.A, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
-                        {Lane.S, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
-                        {Lane.D, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
-                        {Lane.F, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
-                        {Lane.J, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
-                        {Lane.K, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
-                        {Lane.L, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
+                        {Lane.KEY1, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
+                        {Lane.KEY2, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
+                        {Lane.KEY3, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
+                        {Lane.KEY4, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
+                        {Lane.KEY5, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
+                        {Lane.KEY6, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
+                        {Lane.KEY7, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
                         {
-                            // _2P swaps the scratch directions relative to SINGLE, so X DOWN
-                            // drives SCRATCH_1.
-                            Lane.SCRATCH_1,
+                            // _2P swaps the scratch directions relative to _1P, so X DOWN
+                            // drives SCRATCH1.
+                            Lane.SCRATCH1,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -73,7 +73,7 @@ public class KeyConfigScript : MonoBehaviour
                             }
                         },
                         {
-                            Lane.SCRATCH_2,
+                            Lane.SCRATCH2,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -84,21 +84,21 @@ public class KeyConfigScript : MonoBehaviour
                 }
             },
             {
-                PlaySide._2P_2,
+                PlaySide.DP,
                 new List<LaneKeyMap>
                 {
                     new LaneKeyMap
                     {
-                        {Lane.A, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
-                        {Lane.S, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
-                        {Lane.D, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
-                        {Lane.F, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
-                        {Lane.J, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
-                        {Lane.K, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
-                        {Lane.L, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
+                        {Lane.KEY1, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 0}}},
+                        {Lane.KEY2, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 1}}},
+                        {Lane.KEY3, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 2}}},
+                        {Lane.KEY4, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 3}}},
+                        {Lane.KEY5, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 4}}},
+                        {Lane.KEY6, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 5}}},
+                        {Lane.KEY7, new List<LaneKeyDefinition> {new LaneKeyDefinition {key = 6}}},
                         {
-                            // The first controller of _2P_2 uses the same directions as SINGLE.
-                            Lane.SCRATCH_1,
+                            // The first controller of DP uses the same directions as _1P.
+                            Lane.SCRATCH1,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -106,7 +106,7 @@ public class KeyConfigScript : MonoBehaviour
                             }
                         },
                         {
-                            Lane.SCRATCH_2,
+                            Lane.SCRATCH2,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -116,15 +116,15 @@ public class KeyConfigScript : MonoBehaviour
                     },
                     new LaneKeyMap
                     {
-                        {Lane.A, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 0}}},
-                        {Lane.S, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 1}}},
-                        {Lane.D, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 2}}},
-                        {Lane.F, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 3}}},
-                        {Lane.J, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 4}}},
-                        {Lane.K, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 5}}},
-                        {Lane.L, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 6}}},
+                        {Lane.KEY1, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 0}}},
+                        {Lane.KEY2, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 1}}},
+                        {Lane.KEY3, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 2}}},
+                        {Lane.KEY4, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 3}}},
+                        {Lane.KEY5, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 4}}},
+                        {Lane.KEY6, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 5}}},
+                        {Lane.KEY7, new List<LaneKeyDefinition> {new LaneKeyDefinition {joystickIndex = 1, key = 6}}},
                         {
-                            Lane.SCRATCH_1,
+                            Lane.SCRATCH1,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition
@@ -139,7 +139,7 @@ public class KeyConfigScript : MonoBehaviour
                             }
                         },
                         {
-                            Lane.SCRATCH_2,
+                            Lane.SCRATCH2,
                             new List<LaneKeyDefinition>
                             {
                                 new LaneKeyDefinition

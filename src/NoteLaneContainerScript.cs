@@ -42,7 +42,7 @@ public class NoteLaneContainerScript : MonoBehaviour
     private static readonly Dictionary<PlaySide, List<List<Lane>>> PLAYSIDE_LANES = new Dictionary<PlaySide, List<List<Lane>>>
     {
         {
-            PlaySide.LR2, new List<List<Lane>>
+            PlaySide._1P, new List<List<Lane>>
             {
                 new List<Lane> {
                     Lane.SCRATCH1,
@@ -58,7 +58,7 @@ public class NoteLaneContainerScript : MonoBehaviour
             }
         },
         {
-            PlaySide.SONG1, new List<List<Lane>>
+            PlaySide._2P, new List<List<Lane>>
             {
                 new List<Lane> {
                     Lane.KEY1,
@@ -74,7 +74,7 @@ public class NoteLaneContainerScript : MonoBehaviour
             }
         },
         {
-            PlaySide.DOUBLE, new List<List<Lane>>
+            PlaySide.DP, new List<List<Lane>>
             {
                 new List<Lane> {
                     Lane.SCRATCH1,

@@ -36,7 +36,7 @@ public class ReactivePropertyConverter : JsonConverter
         if (t.IsEnum)
         {
             var s = serializer.Deserialize<string>(reader);
-            obj.Value = Convert.ChangeType(EnumExtensions.Parse(s, t), t);
+            obj.Value = (dynamic)Convert.ChangeType(EnumExtensions.Parse(s, t), t);
             return obj;
         }
         var jt = JToken.ReadFrom(reader);

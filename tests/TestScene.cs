@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the program's scene as a user would, in a working directory of the test's own.</summary>
+public static class TestScene
+{
+    // KeyConfigScript keeps its bindings in one static map; each test starts from the defaults.
+    static readonly string defaultBindings = KeyConfigConverter.ToJson(new KeyConfigScript());
+
+    public static void NewWorkingDirectory()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "scene-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Directory.SetCurrentDirectory(dir);
+        var defs = new KeyConfigScript().laneKeyMapDefs;
+        foreach (var pair in KeyConfigConverter.ToLaneKeyMaps(defaultBindings)) defs[pair.Key] = pair.Value;
+    }
+
+    /// <summary>A host on a freshly loaded scene that has run its first frame; keepDirectory restarts on the saved files.</summary>
+    public static Host Start(StringWriter output = null, bool keepDirectory = false)
+    {
+        if (!keepDirectory) NewWorkingDirectory();
+        var host = new Host(output ?? new StringWriter());
+        SceneBuilder.Load();
+        Engine.Frame();
+        return host;
+    }
+
+    public static T Get<T>(string address) where T : Component => Host.Find(address).GetComponent<T>();
+}
