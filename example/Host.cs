@@ -248,7 +248,7 @@ public class Host
         return null;
     }
 
-    /// <summary>Each lane's notes inside the lane panel, newest first: time, screen y of the bottom, height in pixels.</summary>
+    /// <summary>Each lane's notes inside the lane panel, newest first: time, screen x of the centre and y of the bottom, height in pixels.</summary>
     static void ShowLanes(StringBuilder text, NoteLaneContainerScript container)
     {
         var panel = (RectTransform)container.transform.parent.GetComponent<NoteLaneContainerParentScript>().laneContentPanel;
@@ -271,12 +271,12 @@ public class Host
             {
                 var notes = lane.transform.Cast<Transform>().Select(t => t.gameObject).Where(n => n && n.activeInHierarchy).Select(n =>
                 {
-                    var y = camera.WorldToScreenPoint(n.transform.position).y;
+                    var (x, y) = (camera.WorldToScreenPoint(n.transform.position).x, camera.WorldToScreenPoint(n.transform.position).y);
                     var height = n.transform.lossyScale.y / (camera.orthographicSize * 2 / Screen.height);
                     var script = n.GetComponent<NoteScript>();
                     var time = script ? script.time : n.transform.localPosition.y / container.highSpeed.Value;
                     var kind = n.name.Contains("Charge") ? "charge" : "note";
-                    return (y, height, line: $"{kind} {time:0.00}s y={y:0} h={height:0.#} [{Address(n)}]");
+                    return (y, height, line: $"{kind} {time:0.00}s x={x:0} y={y:0} h={height:0.#} [{Address(n)}]");
                 }).Where(n => n.y + n.height >= bottom && n.y <= top).OrderByDescending(n => n.y).ToList();
                 if (notes.Count > 0) text.AppendLine($"  {i} {string.Join("/", names)}: " + string.Join("; ", notes.Select(n => n.line)));
             }
