@@ -217,7 +217,8 @@ public class Host
     {
         var text = new StringBuilder();
         text.AppendLine($"window {Screen.width}x{Screen.height}");
-        foreach (var o in Engine.ActiveObjects().Where(o => o.transform is RectTransform))
+        var roots = Engine.ActiveObjects().Where(o => o.transform.parent == null);
+        foreach (var o in roots.SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).Where(o => o.transform is RectTransform))
         {
             var line = Describe(o);
             var group = o.GetComponent<CanvasGroup>();
