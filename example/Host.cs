@@ -225,6 +225,8 @@ public class Host
             if (group && group.alpha != 1) line = (line ?? "panel " + Address(o)) + $" alpha={group.alpha:0.##}";
             if (line != null) text.AppendLine(line);
         }
+        foreach (var browser in Engine.ActiveObjects().Select(o => o.GetComponent<ZenFulcrum.EmbeddedBrowser.Browser>()).Where(b => b))
+            text.AppendLine($"browser {Address(browser.gameObject)} at {browser.transform.position}: {(browser.Url == "" ? "(blank)" : browser.Url)}");
         foreach (var lanes in UnityEngine.Object.FindObjectOfType<InputNoteLaneContainerScript>() is var input && input ? new NoteLaneContainerScript[] { input } : new NoteLaneContainerScript[0])
             ShowLanes(text, lanes);
         var training = UnityEngine.Object.FindObjectOfType<TrainingNoteLaneContainerScript>();
@@ -241,7 +243,7 @@ public class Host
         if (o.GetComponent<Toggle>() is Toggle toggle && toggle) return $"toggle {address}: {(toggle.isOn ? "on" : "off")}{off}";
         if (o.GetComponent<Slider>() is Slider slider && slider) return $"slider {address}: {slider.value}{off}";
         if (o.GetComponent<Button>() is Button button && button) return $"button {address}{off}";
-        if (o.GetComponent<Text>() is Text label && label) return $"text {address}: \"{label.text}\"";
+        if (o.GetComponent<Text>() is Text label && label) return $"text {address}: \"{label.text.Replace("\n", "\\n")}\"";
         if (o.GetComponent<TextMeshProUGUI>() is TextMeshProUGUI tmp && tmp) return $"text {address}: \"{tmp.text}\"";
         var image = o.GetComponent<Image>();
         if (image && o.transform.Cast<Transform>().Any() && !o.transform.parent.GetComponent<Selectable>())

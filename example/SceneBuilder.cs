@@ -198,7 +198,7 @@ public class SceneBuilder
         var trainingToggle = Toggle("TrainingToggle", buttons, typeof(TrainingScript));
         trainingToggle.onValueChanged.AddListener(_ => trainingToggle.GetComponent<TrainingScript>().OnChange());
         var link = Button("LinkButton", buttons, null).gameObject.AddComponent<HyperlinkScript>();
-        link.url = "https://github.com/";
+        link.url = "https://example.com/";
         link.GetComponent<Button>().onClick.AddListener(link.OnClick);
         var close = Button("CloseButton", buttons, null).gameObject.AddComponent<CloseButtonScript>();
         close.GetComponent<Button>().onClick.AddListener(close.OnClickClose);

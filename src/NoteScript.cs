@@ -1,4 +1,6 @@
+using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// A note becomes active the first frame its renderer is visible and destroys itself, with its
@@ -99,7 +101,11 @@ public class NoteScript : MonoBehaviour
         var centerPosition = gameObject.transform.position + new Vector3(0, height, 0);
         var horizonOffset = new Vector3(gameObject.transform.position.x < 0 ? 1.6f : -1.6f, 0, 0);
         var screenPosition = RectTransformUtility.WorldToScreenPoint(mainCamera, centerPosition + horizonOffset);
-
+        var tooltip = configButtonScript.GetTooltip();
+        tooltip.SetActive(true);
+        tooltip.transform.position = screenPosition;
+        tooltip.GetComponentInChildren<Text>().text = TimeSpan.FromSeconds(time).ToString(START_TIME_FORMAT) + "\n"
+            + string.Format(CHARGE_TIME_FORMAT, inputHistoryScript.GetInputtingTime(time, 0, key));
     }
 
     void OnMouseExit()

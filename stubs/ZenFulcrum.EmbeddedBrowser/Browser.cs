@@ -128,16 +128,21 @@ namespace ZenFulcrum.EmbeddedBrowser
         IPage Page()
         {
             if (page != null) return page;
-            chromium ??= Wait(Puppeteer.LaunchAsync(new LaunchOptions
+            if (chromium == null)
             {
-                Headless = true,
-                ExecutablePath = "/usr/bin/chromium",
-                Args = new[] { "--no-sandbox", "--disable-gpu", "--disable-quic", "--no-first-run", "--disable-background-networking", "--disable-component-update", "--disable-sync" }
-            }));
+                chromium = Wait(Puppeteer.LaunchAsync(new LaunchOptions
+                {
+                    Headless = true,
+                    ExecutablePath = "/usr/bin/chromium",
+                    Args = new[] { "--no-sandbox", "--disable-gpu", "--disable-quic", "--no-first-run", "--disable-background-networking", "--disable-component-update", "--disable-sync" }
+                }));
+                AppDomain.CurrentDomain.ProcessExit += (_, _) => chromium.CloseAsync().Wait(timeout);
+            }
             page = Wait(chromium.NewPageAsync());
             Wait(page.SetRequestInterceptionAsync(true));
             page.Request += async (_, e) => await Answer(e.Request);
-            page.Popup += (_, e) => OpenWindow(e.PopupPage);
+            page.Client.MessageReceived += (_, e) => OnMessage(e);
+            page.Popup += (_, e) => e.PopupPage.CloseAsync();
             return page;
         }
 
@@ -163,12 +168,14 @@ namespace ZenFulcrum.EmbeddedBrowser
             });
         }
 
-        /// <summary>Hands a window the page opened to the new-window handler, whose browser loads it.</summary>
-        void OpenWindow(IPage popup)
+        /// <summary>
+        /// Hands a window the page opens to the new-window handler, whose browser loads its address.
+        /// Chromium tells of it on the page's own channel, before the page's load.
+        /// </summary>
+        void OnMessage(MessageEventArgs e)
         {
-            var url = popup.Url;
-            _ = popup.CloseAsync();
-            if (newWindowHandler == null) return;
+            if (e.MessageID != "Page.windowOpen" || newWindowHandler == null) return;
+            var url = e.MessageData.GetProperty("url").GetString();
             Engine.Post(() => newWindowHandler.CreateBrowser(this).Url = url);
         }
     }
