@@ -17,7 +17,8 @@ public class RestTests
         var note = Host.Find("WhiteChargeNote").GetComponent<NoteScript>();
         Assert.Equal("00:00:00.02\n0.300s", TestScene.Get<UnityEngine.UI.Text>("TooltipText").text);
         Assert.Equal(0.03f, note.time, 3);
-        var expected = Camera.main.WorldToScreenPoint(note.transform.position + new Vector3(-1.6f, note.transform.lossyScale.y / 2, 0));
+        // A note left of the centre gets its tooltip on its right.
+        var expected = Camera.main.WorldToScreenPoint(note.transform.position + new Vector3(1.6f, note.transform.lossyScale.y / 2, 0));
         Assert.Equal((Vector2)expected, (Vector2)tooltip.transform.position);
         host.Run("hover none");
         Assert.Null(GameObject.Find("Tooltip"));
