@@ -19,7 +19,8 @@ public class RestTests
         Assert.Equal(0.03f, note.time, 3);
         // A note left of the centre gets its tooltip on its right.
         var expected = Camera.main.WorldToScreenPoint(note.transform.position + new Vector3(1.6f, note.transform.lossyScale.y / 2, 0));
-        Assert.Equal((Vector2)expected, (Vector2)tooltip.transform.position);
+        Assert.Equal(expected.x, tooltip.transform.position.x, 1);
+        Assert.InRange(tooltip.transform.position.y - expected.y, 0, 25); // the note has scrolled one frame since
         host.Run("hover none");
         Assert.Null(GameObject.Find("Tooltip"));
     }
