@@ -251,6 +251,18 @@ public class SceneBuilder
     void BuildTraining(GameObject prefabs, Func<string, GameObject> note, Func<string, GameObject> chargeNote, GameObject noteOutlinePanel, InputField greenNum)
     {
         trainingCanvas = Ui("TrainingCanvas", null);
+        // The time bar comes first: it follows the training lane before the browser script stops it.
+        var timeBar = Ui("TrainingTimeBar", trainingCanvas);
+        var knob = Ui("TrainingKnob", Ui("TrainingBar", timeBar, typeof(Image)), typeof(Image), typeof(TrainingTimeBarKnobScript))
+            .GetComponent<TrainingTimeBarKnobScript>();
+        knob.noteOutlinePanel = noteOutlinePanel.GetComponent<CanvasGroup>();
+        knob.currentTimeText = Label("TrainingCurrentTime", timeBar, "");
+        knob.lastTimeText = Label("TrainingLastTime", timeBar, "");
+        knob.currentMeasureText = Label("CurrentMeasure", timeBar, "");
+        knob.measureText = Label("Measure", timeBar, "");
+        knob.currentRepeatText = Label("CurrentRepeat", timeBar, "");
+        knob.repeatText = Label("Repeat", timeBar, "");
+        knob.laneContentPanel = noteLanePanel;
         var browser = Ui("Browser", trainingCanvas, typeof(Browser), typeof(BrowserScript)).GetComponent<BrowserScript>();
         browser.noteOutlinePanel = noteOutlinePanel.GetComponent<CanvasGroup>();
         browser.browserBackgroundPanel = Ui("BrowserBackground", trainingCanvas, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
@@ -301,17 +313,6 @@ public class SceneBuilder
         lanes.lastBarLine = Prefab("LastBarLine", prefabs, typeof(SpriteRenderer), typeof(BarLineScript));
         lanes.barLineContainer = Obj("BarLineContainer", lanes.gameObject);
 
-        var timeBar = Ui("TrainingTimeBar", trainingCanvas);
-        var knob = Ui("TrainingKnob", Ui("TrainingBar", timeBar, typeof(Image)), typeof(Image), typeof(TrainingTimeBarKnobScript))
-            .GetComponent<TrainingTimeBarKnobScript>();
-        knob.noteOutlinePanel = browser.noteOutlinePanel;
-        knob.currentTimeText = Label("TrainingCurrentTime", timeBar, "");
-        knob.lastTimeText = Label("TrainingLastTime", timeBar, "");
-        knob.currentMeasureText = Label("CurrentMeasure", timeBar, "");
-        knob.measureText = Label("Measure", timeBar, "");
-        knob.currentRepeatText = Label("CurrentRepeat", timeBar, "");
-        knob.repeatText = Label("Repeat", timeBar, "");
-        knob.laneContentPanel = noteLanePanel;
         trainingCanvas.SetActive(false);
     }
 

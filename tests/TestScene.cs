@@ -19,10 +19,14 @@ public static class TestScene
         foreach (var pair in KeyConfigConverter.ToLaneKeyMaps(defaultBindings)) defs[pair.Key] = pair.Value;
     }
 
-    /// <summary>A host on a freshly loaded scene that has run its first frame; keepDirectory restarts on the saved files.</summary>
-    public static Host Start(StringWriter output = null, bool keepDirectory = false)
+    /// <summary>
+    /// A host on a freshly loaded scene that has run its first frame; keepDirectory restarts on the
+    /// saved files, sites names the replacement sites' folder.
+    /// </summary>
+    public static Host Start(StringWriter output = null, bool keepDirectory = false, string sites = "sites")
     {
         if (!keepDirectory) NewWorkingDirectory();
+        ZenFulcrum.EmbeddedBrowser.ReplacementSites.folder = Path.Combine(AppContext.BaseDirectory, sites);
         var host = new Host(output ?? new StringWriter());
         SceneBuilder.Load();
         Engine.Frame();

@@ -4,7 +4,8 @@ namespace ZenFulcrum.EmbeddedBrowser
 {
     public static class ReplacementSites
     {
-        public static string folder = Path.Combine(AppContext.BaseDirectory, "sites");
+        /// <summary>The sites folder beside the program, or the one REPLACEMENT_SITES names.</summary>
+        public static string folder = Environment.GetEnvironmentVariable("REPLACEMENT_SITES") ?? Path.Combine(AppContext.BaseDirectory, "sites");
 
         /// <summary>The file for a URL: null when no folder answers its host, a missing path when the host has no such page.</summary>
         public static string Find(string url)
