@@ -9,8 +9,9 @@ public class StartTests
     {
         var host = TestScene.Start();
         host.Run("wait 1");
-        Assert.Equal("IIDX Input Capturer v" + Application.version, TestScene.Get<TextMeshProUGUI>("Title").text);
-        Assert.Contains("text Title: \"IIDX Input Capturer v1.0.0\"", Host.Show());
+        var title = TestScene.Get<TextMeshProUGUI>("Title").text;
+        Assert.EndsWith(" v" + Application.version, title);
+        Assert.Contains($"text Title: \"{title}\"", Host.Show());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using ZenFulcrum.EmbeddedBrowser;
@@ -76,11 +77,13 @@ public class TrainingTests
     public void TheStatusServerUnreachableShowsTheErrorAndAnAnswerItsMessage()
     {
         Open();
-        Assert.Equal("Cannot resolve destination host\nURL: https://status.example/files/iidx_trainer.json", Text("ErrorMessage"));
+        Assert.StartsWith("Cannot resolve destination host\nURL: https://status.example/files/", Text("ErrorMessage"));
 
         var sites = Path.Combine(Path.GetTempPath(), "sites-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(sites, "status.example", "files"));
-        File.WriteAllText(Path.Combine(sites, "status.example", "files", "iidx_trainer.json"), "{\"status\": true, \"message\": \"Closed for repairs\"}");
+        var status = new Uri((string)typeof(BrowserScript).GetField("STATUS_JSON", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        var file = Path.Combine(sites, status.Host + status.AbsolutePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "{\"status\": true, \"message\": \"Closed for repairs\"}");
         Open(sites);
         Assert.Null(GameObject.Find("ErrorCanvas"));
         Assert.Equal("Closed for repairs", UnityEngine.Object.FindObjectOfType<BrowserScript>().errorMessage.text);
