@@ -92,11 +92,12 @@ public class Host
                 return true;
             case "click":
                 var button = Control<Button>(args[1]);
-                if (Usable(button)) button.onClick.Invoke();
+                if (Usable(button)) User(button.onClick.Invoke);
                 break;
             case "toggle":
                 var toggle = Control<Toggle>(args[1]);
-                if (Usable(toggle)) toggle.isOn = Down(args[2]);
+                var on = Down(args[2]);
+                if (Usable(toggle)) User(() => toggle.isOn = on);
                 break;
             case "focus":
                 Focus(Control<InputField>(args[1]));
@@ -104,13 +105,17 @@ public class Host
             case "type":
                 var input = Control<InputField>(args[1]);
                 if (!Usable(input)) break;
-                Focus(input);
-                input.text = string.Join(" ", args.Skip(2));
-                Focus(null);
+                User(() =>
+                {
+                    Focus(input);
+                    input.text = string.Join(" ", args.Skip(2));
+                    Focus(null);
+                });
                 break;
             case "slide":
                 var slider = Control<Slider>(args[1]);
-                if (Usable(slider)) slider.value = Number(args[2]);
+                var to = Number(args[2]);
+                if (Usable(slider)) User(() => slider.value = to);
                 break;
             case "scroll":
                 Input.mousePosition = Find(args[1]).transform.position;
@@ -120,7 +125,8 @@ public class Host
                 var target = Find(args[1]);
                 var handlers = target.GetComponents<IDragHandler>();
                 if (handlers.Length == 0) throw new HostError($"{args[1]} can't be dragged");
-                foreach (var handler in handlers) handler.OnDrag(new PointerEventData(EventSystem.current) { delta = new Vector2(0, Number(args[2])) });
+                var delta = new Vector2(0, Number(args[2]));
+                foreach (var handler in handlers) User(() => handler.OnDrag(new PointerEventData(EventSystem.current) { delta = delta }));
                 break;
             case "hover":
                 if (hovered) Engine.Send(hovered, "OnMouseExit");
@@ -155,6 +161,19 @@ public class Host
         }
         Engine.Frame();
         return true;
+    }
+
+    /// <summary>Runs what a user's action sets off; a script's exception is printed as Unity's console shows it.</summary>
+    static void User(Action action)
+    {
+        try
+        {
+            action();
+        }
+        catch (Exception e)
+        {
+            Engine.log(e);
+        }
     }
 
     bool Usable(Selectable control)

@@ -15,15 +15,18 @@ public class StartTests
     }
 
     [Fact]
-    public void UnknownCommandsAndObjectsAreReportedAndTheProgramGoesOn()
+    public void MistakesAndScriptExceptionsArePrintedAndTheProgramGoesOn()
     {
         var output = new StringWriter();
         var host = TestScene.Start(output);
         host.Run("jump");
         host.Run("click NoSuchButton");
         host.Run("click Count");
+        host.Run("toggle TrainingToggle on");
+        host.Run("type Bpm x");
         host.Run("click PlayPauseButton");
-        Assert.Equal("unknown command: jump\nno object NoSuchButton\nCount names 9 objects; say which, as in Count#1\n", output.ToString());
+        Assert.Equal("unknown command: jump\nno object NoSuchButton\nCount names 9 objects; say which, as in Count#1\n"
+            + "FormatException: The input string 'x' was not in a correct format.\n", output.ToString());
         Assert.Equal("Play", TestScene.Get<UnityEngine.UI.Text>("PlayPauseButton/Text").text);
     }
 }
