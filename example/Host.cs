@@ -20,6 +20,7 @@ public class Host
     public Host(TextWriter output)
     {
         this.output = output;
+        Engine.log = e => output.WriteLine($"{e.GetType().Name}: {e.Message}");
         // Two game pads are plugged in: the second is DP's second controller.
         DirectInput.pads = new List<JoystickState> { new JoystickState(), new JoystickState() };
         DirectInput.pressedKeys = new List<Key>();
