@@ -228,6 +228,7 @@ public class SceneBuilder
         trainingToggle.GetComponent<TrainingScript>().trainingCanvas = trainingCanvas;
         BuildDemo();
         Canvas.willRenderCanvases = Layout;
+        Layout();
     }
 
     static void SetLanePrefabs(NoteLaneContainerScript lanes, GameObject prefabs, Func<string, GameObject> note,

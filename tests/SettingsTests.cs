@@ -138,6 +138,8 @@ public class SettingsTests
         host.Run("click ConfigButton");
         host.Run("type GreenNum 400");
         host.Run("wait 0.8");
+        host.Run("toggle LaneSizeAutoToggle off");
+        host.Run("type LaneHeight 450");
         host.Run("type GreenNum 500");
         host.Run("wait 0.8");
         Assert.False(File.Exists("config/config.json"));
@@ -150,5 +152,6 @@ public class SettingsTests
 
         TestScene.Start(keepDirectory: true);
         Assert.Equal(500, UnityEngine.Object.FindObjectOfType<ConfigScript>().greenNum.Value);
+        Assert.Equal(450 + SceneBuilder.BUTTONS_HEIGHT + SceneBuilder.FOOTER_HEIGHT, Screen.height);
     }
 }
