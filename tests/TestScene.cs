@@ -10,9 +10,11 @@ public static class TestScene
     // KeyConfigScript keeps its bindings in one static map; each test starts from the defaults.
     static readonly string defaultBindings = KeyConfigConverter.ToJson(new KeyConfigScript());
 
+    static readonly string dir = Path.Combine(Path.GetTempPath(), "scene-test-" + Environment.ProcessId);
+
     public static void NewWorkingDirectory()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "scene-test-" + Guid.NewGuid().ToString("N"));
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(dir);
         Directory.SetCurrentDirectory(dir);
         var defs = new KeyConfigScript().laneKeyMapDefs;

@@ -79,7 +79,7 @@ public class TrainingTests
         Open();
         Assert.StartsWith("Cannot resolve destination host\nURL: https://status.example/files/", Text("ErrorMessage"));
 
-        var sites = Path.Combine(Path.GetTempPath(), "sites-" + Guid.NewGuid().ToString("N"));
+        var sites = Path.Combine(Path.GetTempPath(), "status-test-" + Environment.ProcessId);
         var status = new Uri((string)typeof(BrowserScript).GetField("STATUS_JSON", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         var file = Path.Combine(sites, status.Host + status.AbsolutePath);
         Directory.CreateDirectory(Path.GetDirectoryName(file));
