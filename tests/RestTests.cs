@@ -53,11 +53,12 @@ public class RestTests
     public void AnActionTimerRunsItsActionsOnceInOrderForAPlayer()
     {
         var host = TestScene.Start();
+        var clock = UnityEngine.Object.FindObjectOfType<TimeKeeperScript>();
         var done = new List<(string, float)>();
         UnityEvent Record(string name)
         {
             var e = new UnityEvent();
-            e.AddListener(() => done.Add((name, Time.time)));
+            e.AddListener(() => done.Add((name, clock.secondsFromStart)));
             return e;
         }
         var timer = new GameObject("Timer", typeof(Collider), typeof(ActionTimer)).GetComponent<ActionTimer>();
@@ -65,7 +66,7 @@ public class RestTests
         host.Run("trigger Timer Crate");
         host.Run("wait 2");
         Assert.Empty(done);
-        var start = Time.time;
+        var start = clock.secondsFromStart;
         host.Run("trigger Timer Player");
         host.Run("trigger Timer Player");
         host.Run("wait 2");

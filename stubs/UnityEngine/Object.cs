@@ -158,7 +158,7 @@ namespace UnityEngine
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
         public Vector3 TransformPoint(Vector3 point) => position + Vector3.Scale(lossyScale, point);
 
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             var s = lossyScale;
             var d = point - position;

@@ -38,7 +38,6 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => Engine.inFixedStep ? fixedDeltaTime : Engine.frameLength;
-        public static float time => (float)Engine.time;
     }
 
     /// <summary>The pointer and wheel, as the host sets them; the wheel reads for one frame.</summary>
