@@ -12,7 +12,6 @@ namespace SharpDX.DirectInput
 {
     public enum DeviceType
     {
-        Keyboard,
         Gamepad,
         Joystick
     }
@@ -27,8 +26,7 @@ namespace SharpDX.DirectInput
     {
         RelativeAxis = 1,
         AbsoluteAxis = 2,
-        Axis = 3,
-        PushButton = 4
+        Axis = 3
     }
 
     public enum Key
