@@ -14,13 +14,14 @@ using UnityEngine.UI;
 public class Host
 {
     readonly TextWriter output;
-    GameObject hovered;
+    GameObject pointed, hovered;
     InputField focused;
 
     public Host(TextWriter output)
     {
         this.output = output;
         Engine.log = e => output.WriteLine($"{e.GetType().Name}: {e.Message}");
+        Engine.sendMouseEvents = SendMouseEvents;
         // Two game pads are plugged in: the second is DP's second controller.
         DirectInput.pads = new List<JoystickState> { new JoystickState(), new JoystickState() };
         DirectInput.pressedKeys = new List<Key>();
@@ -130,13 +131,8 @@ public class Host
                 foreach (var handler in handlers) User(() => handler.OnDrag(new PointerEventData(EventSystem.current) { delta = delta }));
                 break;
             case "hover":
-                if (hovered) Engine.Send(hovered, "OnMouseExit");
-                hovered = args[1] == "none" ? null : Find(args[1]);
-                if (hovered)
-                {
-                    Input.mousePosition = Camera.main.WorldToScreenPoint(hovered.transform.position);
-                    Engine.Send(hovered, "OnMouseEnter");
-                }
+                pointed = args[1] == "none" ? null : Find(args[1]);
+                if (pointed) Input.mousePosition = Camera.main.WorldToScreenPoint(pointed.transform.position + new Vector3(0, pointed.transform.lossyScale.y / 2));
                 break;
             case "pointer":
                 Input.mousePosition = args[1] == "ui" ? new Vector3(Screen.width / 2f, Screen.height / 2f) : new Vector3(-100, -100);
@@ -175,6 +171,26 @@ public class Host
         {
             Engine.log(e);
         }
+    }
+
+    /// <summary>
+    /// The pointer stays where hover put it: the object there gets OnMouseEnter, and OnMouseExit once
+    /// it no longer covers the pointer (centred on x, from y upward, as big as lossyScale) or is gone.
+    /// </summary>
+    void SendMouseEvents()
+    {
+        var over = pointed && pointed.activeInHierarchy && Covers(pointed.transform, Input.mousePosition) ? pointed : null;
+        if (over == hovered) return;
+        if (hovered) Engine.Send(hovered, "OnMouseExit");
+        hovered = over;
+        if (hovered) Engine.Send(hovered, "OnMouseEnter");
+    }
+
+    static bool Covers(Transform o, Vector3 pointer)
+    {
+        var low = Camera.main.WorldToScreenPoint(o.position - new Vector3(o.lossyScale.x / 2, 0));
+        var high = Camera.main.WorldToScreenPoint(o.position + new Vector3(o.lossyScale.x / 2, o.lossyScale.y));
+        return pointer.x >= low.x && pointer.x <= high.x && pointer.y >= low.y && pointer.y <= high.y;
     }
 
     bool Usable(Selectable control)

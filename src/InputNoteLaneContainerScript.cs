@@ -157,12 +157,14 @@ public class InputNoteLaneContainerScript : NoteLaneContainerScript
         var scriptComponent = note.GetComponent<NoteScript>();
         scriptComponent.time = time;
         scriptComponent.key = key;
+        scriptComponent.lanesIndex = lanesIndex;
         scriptComponent.outline = CreateOutline(note, outlinePrefab);
         scriptComponent.mainCamera = mainCamera;
 
         var chargeScriptComponent = chargeNote.GetComponent<ChargeNoteScript>();
         chargeScriptComponent.time = time;
         chargeScriptComponent.key = key;
+        chargeScriptComponent.lanesIndex = lanesIndex;
         chargeScriptComponent.outline = CreateOutline(chargeNote, outlinePrefab);
 
         var origin = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, 0));

@@ -17,6 +17,7 @@ public class NoteScript : MonoBehaviour
     private RectTransform rectTransform;
     // レーン判定
     public Lane key { get; set; }
+    public int lanesIndex { get; set; }
     // 表示時間判定
     public float time { get; set; }
     // Hover時アウトライン表示
@@ -105,7 +106,7 @@ public class NoteScript : MonoBehaviour
         tooltip.SetActive(true);
         tooltip.transform.position = screenPosition;
         tooltip.GetComponentInChildren<Text>().text = TimeSpan.FromSeconds(time).ToString(START_TIME_FORMAT) + "\n"
-            + string.Format(CHARGE_TIME_FORMAT, inputHistoryScript.GetInputtingTime(time, 0, key));
+            + string.Format(CHARGE_TIME_FORMAT, inputHistoryScript.GetInputtingTime(time, lanesIndex, key));
     }
 
     void OnMouseExit()

@@ -10,7 +10,10 @@ public class RestTests
     {
         var host = TestScene.Start();
         host.Run("button 1 1 down");
-        host.Run("wait 0.3");
+        host.Run("hover WhiteNote"); // in the frame the note appears, after its Start
+        Assert.NotNull(GameObject.Find("Tooltip"));
+        host.Run("wait 0.28");
+        Assert.Null(GameObject.Find("Tooltip")); // the note scrolled away from the still pointer
         host.Run("button 1 1 up");
         host.Run("hover WhiteChargeNote");
         var tooltip = GameObject.Find("Tooltip");
@@ -23,6 +26,15 @@ public class RestTests
         Assert.InRange(tooltip.transform.position.y - expected.y, 0, 25); // the note has scrolled one frame since
         host.Run("hover none");
         Assert.Null(GameObject.Find("Tooltip"));
+
+        host.Run("click ConfigButton");
+        host.Run("toggle PlaySideDP on");
+        host.Run("click ConfigButton");
+        host.Run("button 2 1 down");
+        host.Run("wait 0.3");
+        host.Run("button 2 1 up");
+        host.Run("hover WhiteChargeNote");
+        Assert.EndsWith("\n0.300s", TestScene.Get<UnityEngine.UI.Text>("TooltipText").text);
     }
 
     [Fact]
