@@ -119,6 +119,10 @@ public class Host
                 var to = Number(args[2]);
                 if (Usable(slider)) User(() => slider.value = to);
                 break;
+            case "link":
+                var text = string.Join(" ", args.Skip(2));
+                if (!Control<ZenFulcrum.EmbeddedBrowser.Browser>(args[1]).ClickLink(text)) throw new HostError($"no link {text} in {args[1]}");
+                break;
             case "scroll":
                 Input.mousePosition = Find(args[1]).transform.position;
                 Input.scrollWheel = Number(args[2]);
@@ -278,6 +282,8 @@ public class Host
             return $"input {address}: \"{input.text}\"{(input.isFocused ? " (focused)" : "")}{off}";
         if (o.GetComponent<Toggle>() is Toggle toggle && toggle) return $"toggle {address}: {(toggle.isOn ? "on" : "off")}{off}";
         if (o.GetComponent<Slider>() is Slider slider && slider) return $"slider {address}: {slider.value}{off}";
+        if (o.GetComponent<LayoutElement>() && o.transform is RectTransform rect)
+            return $"panel {address} y={rect.position.y - rect.sizeDelta.y / 2:0} h={rect.sizeDelta.y:0}";
         if (o.GetComponent<Button>() is Button button && button) return $"button {address}{off}";
         if (o.GetComponent<Text>() is Text label && label) return $"text {address}: \"{label.text.Replace("\n", "\\n")}\"";
         if (o.GetComponent<TextMeshProUGUI>() is TextMeshProUGUI tmp && tmp) return $"text {address}: \"{tmp.text}\"";

@@ -301,7 +301,8 @@ public class SceneBuilder
         Label("AttentionText", attention.gameObject, "Charts are read from the chart site's score pages.");
         Button("Ok", attention.gameObject, attention.OnOkClick);
         browser.errorCanvas = Ui("ErrorCanvas", trainingCanvas, typeof(Image));
-        browser.errorMessage = Label("ErrorMessage", browser.errorCanvas, "");
+        // The message stands beside the error canvas, so a status notice shows without it.
+        browser.errorMessage = Label("ErrorMessage", trainingCanvas, "");
         browser.errorCanvas.SetActive(false);
         Ui("CountDown", trainingCanvas, typeof(Text), typeof(CountDownScript));
 
@@ -359,5 +360,11 @@ public class SceneBuilder
             Place(panel, lanesLeft, FOOTER_HEIGHT, w - lanesLeft, laneHeight);
         foreach (var bar in new[] { "Bar", "TrainingBar" }.Select(GameObject.Find).Where(b => b))
             Place(bar, w - 10, FOOTER_HEIGHT, 10, laneHeight);
+        // SUDDEN+ shares a vertical layout with the lanes: flexible heights fh and 1, the panel on top.
+        if (GameObject.Find("SuddenPanel") is GameObject sudden && sudden)
+        {
+            var fh = Math.Max(0, sudden.GetComponent<LayoutElement>().flexibleHeight);
+            Place(sudden, lanesLeft, FOOTER_HEIGHT + laneHeight / (1 + fh), w - lanesLeft, laneHeight * fh / (1 + fh));
+        }
     }
 }

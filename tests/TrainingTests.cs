@@ -23,7 +23,7 @@ public class TrainingTests
     {
         var host = Open();
         host.Run("click Ok");
-        host.Run($"type UrlInput {SCORE}");
+        host.Run("link Browser Test chart [A]");
         host.Run("wait 0.1");
         Assert.Equal("120", TestScene.Get<InputField>("Bpm").text);
         Assert.Equal((true, false, false), (TestScene.Get<Button>("Start").interactable, TestScene.Get<Button>("Stop").interactable, TestScene.Get<Button>("Replay").interactable));
@@ -86,7 +86,7 @@ public class TrainingTests
         File.WriteAllText(file, "{\"status\": true, \"message\": \"Closed for repairs\"}");
         Open(sites);
         Assert.Null(GameObject.Find("ErrorCanvas"));
-        Assert.Equal("Closed for repairs", UnityEngine.Object.FindObjectOfType<BrowserScript>().errorMessage.text);
+        Assert.Contains("text ErrorMessage: \"Closed for repairs\"", Host.Show());
     }
 
     [Fact]
@@ -96,7 +96,10 @@ public class TrainingTests
         Assert.False(TestScene.Get<InputField>("UrlInput").interactable);
         host.Run("click Ok");
         var browser = TestScene.Get<Browser>("Browser");
-        Assert.Equal("https://textage.cc", browser.Url);
+        Assert.Equal(("https://textage.cc", false), (browser.Url, browser.CanGoBack));
+        host.Run("link Browser Elsewhere");
+        host.Run("wait 0.1");
+        Assert.Equal(("https://textage.cc", true), (browser.Url, browser.CanGoBack));
         host.Run("type UrlInput https://elsewhere.example/");
         host.Run("wait 0.1");
         Assert.Equal("https://textage.cc", browser.Url);
@@ -127,6 +130,8 @@ public class TrainingTests
         var seconds = UnityEngine.Object.FindObjectOfType<TimeKeeperScript>().secondsFromStart - input.playStartTime;
         Assert.Equal(-(seconds + 0.25f) * input.highSpeed.Value, input.transform.localPosition.y, 3);
         host.Run("type Sudden 250");
-        Assert.Equal(1 / 3f, TestScene.Get<LayoutElement>("SuddenPanel").flexibleHeight, 4);
+        var (sudden, lanes) = (TestScene.Get<RectTransform>("SuddenPanel"), TestScene.Get<RectTransform>("NoteLanePanel"));
+        Assert.Equal(lanes.sizeDelta.y / 4, sudden.sizeDelta.y, 2);
+        Assert.Equal(lanes.position.y + lanes.sizeDelta.y / 2, sudden.position.y + sudden.sizeDelta.y / 2, 2);
     }
 }

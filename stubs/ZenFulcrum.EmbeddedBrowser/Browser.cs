@@ -77,11 +77,16 @@ namespace ZenFulcrum.EmbeddedBrowser
             get => current < 0 ? "" : history[current];
             set
             {
-                history.RemoveRange(current + 1, history.Count - current - 1);
-                history.Add(value);
-                current++;
+                Add(value);
                 Load();
             }
+        }
+
+        void Add(string url)
+        {
+            history.RemoveRange(current + 1, history.Count - current - 1);
+            history.Add(url);
+            current++;
         }
 
         public void GoBack()
@@ -115,11 +120,31 @@ namespace ZenFulcrum.EmbeddedBrowser
             {
                 IsLoaded = false;
             }
-            Engine.Post(() =>
+            Engine.Post(() => Loaded(url));
+        }
+
+        void Loaded(string url)
+        {
+            onNavStateChange();
+            if (IsLoaded && url == Url) onLoad(new JSONNode(null));
+        }
+
+        /// <summary>The user clicks the page's link with this text; returns once the page it leads to has loaded or failed.</summary>
+        public bool ClickLink(string text)
+        {
+            var index = Array.IndexOf(Wait(Page().EvaluateExpressionAsync<string[]>("[...document.links].map(a => a.textContent.trim())")), text);
+            if (index < 0) return false;
+            var navigation = page.WaitForNavigationAsync();
+            Wait(page.EvaluateFunctionAsync("i => document.links[i].click()", index));
+            try
             {
-                onNavStateChange();
-                if (IsLoaded && url == Url) onLoad(new JSONNode(null));
-            });
+                Wait(navigation);
+            }
+            catch (Exception)
+            {
+                // A failed navigation ends on chromium's error page.
+            }
+            return true;
         }
 
         static T Wait<T>(Task<T> task) => task.Wait(timeout) ? task.Result : throw new TimeoutException("browser did not answer");
@@ -174,9 +199,29 @@ namespace ZenFulcrum.EmbeddedBrowser
         /// </summary>
         void OnMessage(MessageEventArgs e)
         {
+            if (e.MessageID == "Page.frameNavigated") OnNavigated(e.MessageData.GetProperty("frame"));
             if (e.MessageID != "Page.windowOpen" || newWindowHandler == null) return;
             var url = e.MessageData.GetProperty("url").GetString();
             Engine.Post(() => newWindowHandler.CreateBrowser(this).Url = url);
+        }
+
+        /// <summary>
+        /// Follows the main frame's own navigation (a link, a script) as a browser does: its address
+        /// goes into the history, dropping forward entries, and the events come as they do for Load.
+        /// A failed one keeps the address it could not reach. The addresses Load goes to are there already.
+        /// </summary>
+        void OnNavigated(JsonElement frame)
+        {
+            if (frame.TryGetProperty("parentId", out _)) return;
+            var failed = frame.TryGetProperty("unreachableUrl", out var unreachable);
+            var url = (failed ? unreachable : frame.GetProperty("url")).GetString();
+            Engine.Post(() =>
+            {
+                if (!url.StartsWith("http") || Uri.TryCreate(Url, UriKind.Absolute, out var shown) && shown == new Uri(url)) return;
+                Add(url);
+                IsLoaded = !failed;
+                Loaded(url);
+            });
         }
     }
 }
