@@ -229,6 +229,8 @@ public class SceneBuilder
         BuildDemo();
         Canvas.willRenderCanvases = Layout;
         Layout();
+        // The program starts live: the knob stands at the bar's live end, where resuming puts it.
+        knob.transform.localPosition = new Vector3(0, -((RectTransform)knob.transform.parent).sizeDelta.y);
     }
 
     static void SetLanePrefabs(NoteLaneContainerScript lanes, GameObject prefabs, Func<string, GameObject> note,
@@ -329,13 +331,7 @@ public class SceneBuilder
         var timer = Obj("DemoTimer", demo, typeof(Collider), typeof(ActionTimer)).GetComponent<ActionTimer>();
         var open = new UnityEvent();
         open.AddListener(() => spawner.GetComponent<Browser>().Url = "https://demo.example/");
-        var announce = new UnityEvent();
-        announce.AddListener(() => Console.WriteLine("DemoTimer: opening the demo page"));
-        timer.thingsToDo = new[]
-        {
-            new ActionTimer.TimedAction { delay = 0.5f, action = announce },
-            new ActionTimer.TimedAction { delay = 1, action = open }
-        };
+        timer.thingsToDo = new[] { new ActionTimer.TimedAction { delay = 1, action = open } };
         Obj("Player", demo, typeof(Collider), typeof(PlayerInventory));
         Obj("Crate", demo, typeof(Collider));
     }

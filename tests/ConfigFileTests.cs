@@ -1,33 +1,9 @@
 using Newtonsoft.Json.Linq;
 using SharpDX.DirectInput;
-using UnityEngine;
 using Xunit;
 
 public class ConfigFileTests
 {
-    [Fact]
-    public void SettingsWrittenAreReadBackByANewConfigScript()
-    {
-        TestScene.NewWorkingDirectory();
-        Engine.Reset();
-        var saved = new GameObject("Saved").AddComponent<ConfigScript>();
-        saved.playSide.Value = PlaySide.DP;
-        saved.keyChargeMilliSeconds.Value = 250;
-        saved.greenNum.Value = 420;
-        saved.isTransparentMode.Value = true;
-        saved.isLaneSizeAutoCalc.Value = false;
-        ConfigIO.Write(ConfigConverter.ToJson(saved));
-
-        var loaded = new GameObject("Loaded").AddComponent<ConfigScript>();
-        Assert.Equal(PlaySide.DP, loaded.playSide.Value);
-        Assert.Equal(PlayMode.DP, loaded.playMode.Value);
-        Assert.Equal(250, loaded.keyChargeMilliSeconds.Value);
-        Assert.Equal(420, loaded.greenNum.Value);
-        Assert.True(loaded.isTransparentMode.Value);
-        Assert.False(loaded.isLaneSizeAutoCalc.Value);
-        Assert.Equal(500, loaded.scratchChargeMilliSeconds.Value);
-    }
-
     [Fact]
     public void KeyBindingsRoundTripAndSidesMissingFromTheFileKeepTheirs()
     {

@@ -37,7 +37,9 @@ public class LiveInputTests
         host.Run("button 1 7 up");
         host.Run("wait 2");
         Assert.Empty(Notes("WhiteNote"));
-        host.Run("scroll NoteLanePanel -0.9");
+        host.Run("drag Knob 100"); // up from the live end, where the program starts
+        Assert.Equal("00:00:01.6", TestScene.Get<Text>("CurrentTime").text);
+        host.Run("scroll NoteLanePanel -0.7");
         host.Run("wait 0.1");
         Assert.Equal("Play", TestScene.Get<Text>("PlayPauseButton/Text").text);
         Assert.Single(Notes("WhiteNote"));

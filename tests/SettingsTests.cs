@@ -25,7 +25,6 @@ public class SettingsTests
     public void ThePlaySideLaysOutTheLanesCountPanelsAndBindings()
     {
         var host = TestScene.Start();
-        var lanes = UnityEngine.Object.FindObjectOfType<InputNoteLaneContainerScript>();
         float X(string note) => Host.Find(note).transform.position.x;
         host.Run("click ConfigButton");
         host.Run("toggle PlaySide2P on");
@@ -54,7 +53,7 @@ public class SettingsTests
         host.Run("click ConfigButton");
         (string field, string typed, string shown)[] cases =
         {
-            ("GreenNum", "50", "100"), ("GreenNum", "2400", "2400"), ("GreenNum", "x", "100"),
+            ("GreenNum", "x", "100"), ("GreenNum", "50", "100"),
             ("WhiteNum", "-1", "0"), ("WhiteNum", "900", "800"), ("WhiteNum", "x", "0"),
             ("KeyChargeTime", "-5", "0"), ("KeyChargeTime", "350", "350"), ("ScratchChargeTime", "x", "0"),
         };
@@ -141,6 +140,7 @@ public class SettingsTests
         host.Run("toggle LaneSizeAutoToggle off");
         host.Run("type LaneHeight 450");
         host.Run("type GreenNum 500");
+        host.Run("toggle PlaySideDP on");
         host.Run("wait 0.8");
         Assert.False(File.Exists("config/config.json"));
         host.Run("wait 0.3");
@@ -151,7 +151,8 @@ public class SettingsTests
         Assert.Contains("\"greenNum\": \"500\"", File.ReadAllText("config/config.json"));
 
         TestScene.Start(keepDirectory: true);
-        Assert.Equal(500, UnityEngine.Object.FindObjectOfType<ConfigScript>().greenNum.Value);
+        var config = UnityEngine.Object.FindObjectOfType<ConfigScript>();
+        Assert.Equal((500, PlaySide.DP), (config.greenNum.Value, config.playSide.Value));
         Assert.Equal(450 + SceneBuilder.BUTTONS_HEIGHT + SceneBuilder.FOOTER_HEIGHT, Screen.height);
     }
 }

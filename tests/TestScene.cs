@@ -25,11 +25,11 @@ public static class TestScene
     /// A host on a freshly loaded scene that has run its first frame; keepDirectory restarts on the
     /// saved files, sites names the replacement sites' folder.
     /// </summary>
-    public static Host Start(StringWriter output = null, bool keepDirectory = false, string sites = "sites")
+    public static Host Start(bool keepDirectory = false, string sites = "sites")
     {
         if (!keepDirectory) NewWorkingDirectory();
         ZenFulcrum.EmbeddedBrowser.ReplacementSites.folder = Path.Combine(AppContext.BaseDirectory, sites);
-        var host = new Host(output ?? new StringWriter());
+        var host = new Host(new StringWriter());
         SceneBuilder.Load();
         Engine.Frame();
         return host;

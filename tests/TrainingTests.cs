@@ -17,6 +17,7 @@ public class TrainingTests
     }
 
     static string Text(string name) => TestScene.Get<Text>(name).text;
+    static (bool, bool, bool) Buttons() => (TestScene.Get<Button>("Start").interactable, TestScene.Get<Button>("Stop").interactable, TestScene.Get<Button>("Replay").interactable);
 
     [Fact]
     public void AScorePageIsDrawnAsManyTimesAsRepeatedWithItsBarsMeasuresAndRepeats()
@@ -26,7 +27,7 @@ public class TrainingTests
         host.Run("link Browser Test chart [A]");
         host.Run("wait 0.1");
         Assert.Equal("120", TestScene.Get<InputField>("Bpm").text);
-        Assert.Equal((true, false, false), (TestScene.Get<Button>("Start").interactable, TestScene.Get<Button>("Stop").interactable, TestScene.Get<Button>("Replay").interactable));
+        Assert.Equal((true, false, false), Buttons());
         host.Run("type RepeatCount 2");
         host.Run("click Start");
         host.Run("wait 0.1");
@@ -63,12 +64,24 @@ public class TrainingTests
         Assert.Equal(("00:02", "00:08", "2", "2", "1", "2"), (Text("TrainingCurrentTime"), Text("TrainingLastTime"), Text("CurrentMeasure"), Text("Measure"), Text("CurrentRepeat"), Text("Repeat")));
         Assert.True(TestScene.Get<Button>("Stop").interactable);
         host.Run("wait 7");
-        Assert.Equal((true, false, true), (TestScene.Get<Button>("Start").interactable, TestScene.Get<Button>("Stop").interactable, TestScene.Get<Button>("Replay").interactable));
+        Assert.Equal((true, false, true), Buttons());
         Assert.Equal("00:00", Text("TrainingCurrentTime"));
+    }
+
+    [Fact]
+    public void StopRewindsTheWheelSeeksAndReplayPlaysAgain()
+    {
+        var host = Open();
+        host.Run("click Ok");
+        host.Run("link Browser Test chart [A]");
+        host.Run("click Start");
+        host.Run("wait 5");
+        host.Run("click Stop");
+        Assert.Equal(((true, false, true), "00:00"), (Buttons(), Text("TrainingCurrentTime")));
         host.Run("scroll NoteLanePanel 3");
         Assert.Equal(("00:03", "2"), (Text("TrainingCurrentTime"), Text("CurrentMeasure")));
         host.Run("click Replay");
-        Assert.True(TestScene.Get<Button>("Stop").interactable);
+        Assert.Equal((false, true, false), Buttons());
         host.Run("click Stop");
         Assert.Equal("00:00", Text("TrainingCurrentTime"));
     }
