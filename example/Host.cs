@@ -267,8 +267,8 @@ public class Host
         }
         foreach (var browser in Engine.ActiveObjects().Select(o => o.GetComponent<ZenFulcrum.EmbeddedBrowser.Browser>()).Where(b => b))
             text.AppendLine($"browser {Address(browser.gameObject)} at {browser.transform.position}: {(browser.Url == "" ? "(blank)" : browser.Url)}");
-        foreach (var lanes in UnityEngine.Object.FindObjectOfType<InputNoteLaneContainerScript>() is var input && input ? new NoteLaneContainerScript[] { input } : new NoteLaneContainerScript[0])
-            ShowLanes(text, lanes);
+        var input = UnityEngine.Object.FindObjectOfType<InputNoteLaneContainerScript>();
+        if (input) ShowLanes(text, input);
         var training = UnityEngine.Object.FindObjectOfType<TrainingNoteLaneContainerScript>();
         if (training) ShowLanes(text, training);
         return text.ToString();
@@ -316,12 +316,12 @@ public class Host
             {
                 var notes = lane.transform.Cast<Transform>().Select(t => t.gameObject).Where(n => n && n.activeInHierarchy).Select(n =>
                 {
-                    var (x, y) = (camera.WorldToScreenPoint(n.transform.position).x, camera.WorldToScreenPoint(n.transform.position).y);
+                    var point = camera.WorldToScreenPoint(n.transform.position);
                     var height = n.transform.lossyScale.y / (camera.orthographicSize * 2 / Screen.height);
                     var script = n.GetComponent<NoteScript>();
                     var time = script ? script.time : n.transform.localPosition.y / container.highSpeed.Value;
                     var kind = n.name.Contains("Charge") ? "charge" : "note";
-                    return (y, height, line: $"{kind} {time:0.00}s x={x:0} y={y:0} h={height:0.#} [{Address(n)}]");
+                    return (point.y, height, line: $"{kind} {time:0.00}s x={point.x:0} y={point.y:0} h={height:0.#} [{Address(n)}]");
                 }).Where(n => n.y + n.height >= bottom && n.y <= top).OrderByDescending(n => n.y).ToList();
                 if (notes.Count > 0) text.AppendLine($"  {i} {string.Join("/", names)}: " + string.Join("; ", notes.Select(n => n.line)));
             }

@@ -194,8 +194,9 @@ namespace ZenFulcrum.EmbeddedBrowser
         }
 
         /// <summary>
-        /// Hands a window the page opens to the new-window handler, whose browser loads its address.
-        /// Chromium tells of it on the page's own channel, before the page's load.
+        /// Follows the main frame's navigation, and hands a window the page opens to the new-window
+        /// handler, whose browser loads its address. Chromium tells of both on the page's own channel,
+        /// of a new window before the page's load.
         /// </summary>
         void OnMessage(MessageEventArgs e)
         {

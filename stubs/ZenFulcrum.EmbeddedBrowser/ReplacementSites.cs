@@ -19,8 +19,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         public static string ContentType(string file) => Path.GetExtension(file) switch
         {
             ".json" => "application/json",
-            ".gif" => "image/gif",
-            ".js" => "application/javascript",
             _ => "text/html"
         };
     }
