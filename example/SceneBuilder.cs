@@ -303,8 +303,7 @@ public class SceneBuilder
         Label("AttentionText", attention.gameObject, "Charts are read from the chart site's score pages.");
         Button("Ok", attention.gameObject, attention.OnOkClick);
         browser.errorCanvas = Ui("ErrorCanvas", trainingCanvas, typeof(Image));
-        // The message stands beside the error canvas, so a status notice shows without it.
-        browser.errorMessage = Label("ErrorMessage", trainingCanvas, "");
+        browser.errorMessage = Label("ErrorMessage", browser.errorCanvas, "");
         browser.errorCanvas.SetActive(false);
         Ui("CountDown", trainingCanvas, typeof(Text), typeof(CountDownScript));
 

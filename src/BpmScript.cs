@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -33,10 +34,17 @@ public class BpmScript : MonoBehaviour
     }
 
     /// <summary>
-    /// int.Parse throws on empty or non-numeric text.
+    /// Empty, non-numeric or out-of-range text falls back to MIN_NUM.
     /// </summary>
     public void OnChangeBpm()
     {
-        SetBpm(int.Parse(input.text));
+        try
+        {
+            SetBpm(int.Parse(input.text));
+        }
+        catch (Exception e) when (e is FormatException || e is OverflowException)
+        {
+            SetBpm(MIN_NUM);
+        }
     }
 }

@@ -157,6 +157,7 @@ public class BrowserScript : MonoBehaviour
             return;
           }
           context.cn[lane] = { time: time };
+          if (context.notes[time] === undefined) context.notes[time] = { };
           context.notes[time][lane] = note.height;
           return;
         }
@@ -300,9 +301,11 @@ public class BrowserScript : MonoBehaviour
             var status = JsonConvert.DeserializeObject<StatusResponse>(request.downloadHandler.text);
             if (status.status)
             {
+                errorCanvas.SetActive(true);
                 errorMessage.text = status.message;
             }
         }
+        request.Dispose();
     }
 
     public void OnStartClick()

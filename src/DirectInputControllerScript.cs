@@ -85,9 +85,9 @@ public class DirectInputControllerScript : MonoBehaviour
             foreach (var deviceObject in joystick.GetObjects())
             {
                 if (
-                    deviceObject.ObjectId.Flags == DeviceObjectTypeFlags.RelativeAxis ||
-                    deviceObject.ObjectId.Flags == DeviceObjectTypeFlags.AbsoluteAxis ||
-                    deviceObject.ObjectId.Flags == DeviceObjectTypeFlags.Axis
+                    deviceObject.ObjectId.Flags.HasFlag(DeviceObjectTypeFlags.RelativeAxis) ||
+                    deviceObject.ObjectId.Flags.HasFlag(DeviceObjectTypeFlags.AbsoluteAxis) ||
+                    deviceObject.ObjectId.Flags.HasFlag(DeviceObjectTypeFlags.Axis)
                 )
                 {
                     ObjectProperties objectProperties = joystick.GetObjectPropertiesById(deviceObject.ObjectId);

@@ -85,7 +85,7 @@ public class GreenWhiteNumScript : MonoBehaviour
 				this.greenNumInput.text = intGreenNum.ToString();
 			}
 		}
-		catch (System.FormatException)
+		catch (System.Exception e) when (e is System.FormatException || e is System.OverflowException)
 		{
 			// Text that does not parse falls back to the minimum but stays in the field.
 			intGreenNum = MIN_GREEN_NUM;
@@ -112,7 +112,7 @@ public class GreenWhiteNumScript : MonoBehaviour
 			}
 
 		}
-		catch (System.FormatException)
+		catch (System.Exception e) when (e is System.FormatException || e is System.OverflowException)
 		{
 			intWhiteNum = MIN_WHITE_NUM;
 		}

@@ -34,6 +34,6 @@ public class JoyStickAxisWithDirection
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return (axis, direction).GetHashCode();
     }
 }

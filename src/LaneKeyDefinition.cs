@@ -43,6 +43,7 @@ public class LaneKeyDefinition
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        // Keys that are equal hash alike; a keyboard key's joystickIndex is left out, as in Equals.
+        return key == null ? 0 : key.GetHashCode();
     }
 }

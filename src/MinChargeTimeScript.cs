@@ -28,9 +28,9 @@ public class MinChargeTimeScript : MonoBehaviour
         {
             num = Calc(keyChargeTimeInput.text);
         }
-        catch (FormatException)
+        catch (Exception e) when (e is FormatException || e is OverflowException)
         {
-            // Empty or non-numeric text stores MIN_NUM, that is 0.
+            // Empty, non-numeric or out-of-range text stores MIN_NUM, that is 0.
             num = MIN_NUM;
         }
 
@@ -44,7 +44,7 @@ public class MinChargeTimeScript : MonoBehaviour
         {
             num = Calc(scratchChargeTimeInput.text);
         }
-        catch (FormatException)
+        catch (Exception e) when (e is FormatException || e is OverflowException)
         {
             num = MIN_NUM;
         }

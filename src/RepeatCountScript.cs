@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,11 +16,20 @@ public class RepeatCountScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Clamps to 1..100 and rewrites the field only when the value was out of range.
+    /// Clamps to 1..100 and rewrites the field only when the value was out of range or unreadable.
     /// </summary>
     public void OnChangeRepeatCount()
     {
-        var repeatCount = int.Parse(input.text);
+        int repeatCount;
+        try
+        {
+            repeatCount = int.Parse(input.text);
+        }
+        catch (Exception e) when (e is FormatException || e is OverflowException)
+        {
+            repeatCount = MIN_NUM;
+            input.text = repeatCount.ToString();
+        }
         if (repeatCount < MIN_NUM)
         {
             repeatCount = MIN_NUM;

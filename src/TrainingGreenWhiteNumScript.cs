@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -23,7 +24,16 @@ public class TrainingGreenWhiteNumScript : GreenWhiteNumScript
      */
     public override void OnChangeWhiteNum()
     {
-        var whiteNum = int.Parse(whiteNumInput.text);
+        int whiteNum;
+        try
+        {
+            whiteNum = int.Parse(whiteNumInput.text);
+        }
+        catch (Exception e) when (e is FormatException || e is OverflowException)
+        {
+            whiteNum = MIN_WHITE_NUM;
+            whiteNumInput.text = whiteNum.ToString();
+        }
         if (whiteNum < MIN_WHITE_NUM)
         {
             whiteNum = MIN_WHITE_NUM;
@@ -49,6 +59,6 @@ public class TrainingGreenWhiteNumScript : GreenWhiteNumScript
         var whiteRatio = (1000 - whiteNum) / 1000f;
         var height = (int)(BASE_HEIGHT * (1f / whiteRatio));
         // resizeLaneで合わせ直しているが、LaneContentPanelの変更に合わせて同じ比率で調整するため、ここで幅を考慮する必要がない
-        windowSizeScript.SetLaneSize(1200, 706);
+        windowSizeScript.SetLaneSize(1200, height);
     }
 }

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 public class WindowSizeScript : MonoBehaviour
 {
     /// <summary>
-    /// Width and height are both clamped to 300..1920; unparsable text gives 400 for width and 300
-    /// for height.
+    /// Width and height are both clamped to 300..1920; unparsable text, or a number past the int
+    /// range, gives 400 for width and 300 for height.
     /// </summary>
     private static readonly int MIN_NUM = 300;
     private static readonly int BASE_WIDTH = 400;
@@ -48,7 +48,7 @@ public class WindowSizeScript : MonoBehaviour
             if (num > MAX_NUM) return MAX_NUM;
             return num;
         }
-        catch (FormatException)
+        catch (Exception e) when (e is FormatException || e is OverflowException)
         {
             return BASE_WIDTH;
         }
@@ -63,7 +63,7 @@ public class WindowSizeScript : MonoBehaviour
             if (num > MAX_NUM) return MAX_NUM;
             return num;
         }
-        catch (FormatException)
+        catch (Exception e) when (e is FormatException || e is OverflowException)
         {
             return MIN_NUM;
         }

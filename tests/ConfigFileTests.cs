@@ -45,5 +45,6 @@ public class ConfigFileTests
         Assert.True(Def(axis).Equals(Def(new JoyStickAxisWithDirection { axis = JoyStickAxis.Y, direction = JoyStickAxisDirection.DOWN })));
         Assert.False(Def(0).Equals(Def(JoyStickPOV.UP)));
         Assert.False(Def(null).Equals(Def(null)));
+        Assert.Equal(2, new HashSet<LaneKeyDefinition> { Def(axis), Def(new JoyStickAxisWithDirection { axis = JoyStickAxis.Y, direction = JoyStickAxisDirection.DOWN }), Def(Key.A, 0), Def(Key.A, 1) }.Count);
     }
 }

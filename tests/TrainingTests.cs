@@ -38,10 +38,10 @@ public class TrainingTests
             .Select(n => (n.name, n.parent.transform.localPosition.x, time: MathF.Round(n.localPosition.y / hs, 2), length: n.name.Contains("Charge") ? MathF.Round(n.localScale.y / hs, 2) : 0))
             .OrderBy(n => n.time).ThenBy(n => n.name).ToList();
         float Lane(string noteName, float time) => notes.Single(n => n.name == noteName && n.time == time).x;
-        Assert.Equal(new[] { 0, 1, 2.5f, 2.5f, 2.84f, 3.5f, 4, 5, 6.5f, 6.5f, 6.84f, 7.5f }, notes.Select(n => n.time));
-        Assert.Equal(new[] { 0.34f, 0.34f }, notes.Where(n => n.length > 0).Select(n => n.length));
+        Assert.Equal(new[] { 0, 1, 1.5f, 1.5f, 1.72f, 2.5f, 2.5f, 2.84f, 3.5f, 4, 5, 5.5f, 5.5f, 5.72f, 6.5f, 6.5f, 6.84f, 7.5f }, notes.Select(n => n.time));
+        Assert.Equal(new[] { 0.22f, 0.34f, 0.22f, 0.34f }, notes.Where(n => n.length > 0).Select(n => n.length));
         Assert.Equal("Scratch1Note", notes[1].name);
-        Assert.Equal(new[] { "BlackNote", "BlackNote" }, new[] { notes[0].name, notes[5].name });
+        Assert.Equal(new[] { "BlackNote", "BlackNote" }, new[] { notes[0].name, notes[8].name });
         Assert.True(Lane("BlackNote", 0) < Lane("BlackNote", 3.5f) && Lane("BlackNote", 3.5f) < Lane("WhiteNote", 2.5f));
         Assert.Equal(Lane("WhiteNote", 2.5f), Lane("WhiteNote", 2.84f));
         var bars = lanes.barLineContainer.transform.Cast<Transform>().Select(b => (b.name, MathF.Round(b.localPosition.y / hs, 2))).OrderBy(b => b.Item2).ToList();
@@ -98,7 +98,6 @@ public class TrainingTests
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, "{\"status\": true, \"message\": \"Closed for repairs\"}");
         Open(sites);
-        Assert.Null(GameObject.Find("ErrorCanvas"));
         Assert.Contains("text ErrorMessage: \"Closed for repairs\"", Host.Show());
     }
 
@@ -131,7 +130,7 @@ public class TrainingTests
     {
         var host = Open();
         (string field, string typed, string shown)[] cases =
-            { ("RepeatCount", "0", "1"), ("RepeatCount", "101", "100"), ("Bpm", "0", "1"), ("Bpm", "1001", "1000"), ("JudgeAdjust", "", "0") };
+            { ("RepeatCount", "0", "1"), ("RepeatCount", "101", "100"), ("Bpm", "0", "1"), ("Bpm", "1001", "1000"), ("Bpm", "", "1"), ("JudgeAdjust", "", "0") };
         foreach (var (field, typed, shown) in cases)
         {
             host.Run($"type {field} {typed}");

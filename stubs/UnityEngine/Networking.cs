@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         readonly string url;
         public bool isHttpError { get; private set; }
@@ -39,5 +39,8 @@ namespace UnityEngine.Networking
             else downloadHandler.text = File.ReadAllText(file);
             return new UnityWebRequestAsyncOperation { isDone = true };
         }
+
+        /// <summary>Holds nothing to release: the answer is read whole in SendWebRequest.</summary>
+        public void Dispose() { }
     }
 }
