@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -38,13 +37,6 @@ public class BpmScript : MonoBehaviour
     /// </summary>
     public void OnChangeBpm()
     {
-        try
-        {
-            SetBpm(int.Parse(input.text));
-        }
-        catch (Exception e) when (e is FormatException || e is OverflowException)
-        {
-            SetBpm(MIN_NUM);
-        }
+        SetBpm(int.TryParse(input.text, out var num) ? num : MIN_NUM);
     }
 }

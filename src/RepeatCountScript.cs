@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,12 +19,7 @@ public class RepeatCountScript : MonoBehaviour
     /// </summary>
     public void OnChangeRepeatCount()
     {
-        int repeatCount;
-        try
-        {
-            repeatCount = int.Parse(input.text);
-        }
-        catch (Exception e) when (e is FormatException || e is OverflowException)
+        if (!int.TryParse(input.text, out var repeatCount))
         {
             repeatCount = MIN_NUM;
             input.text = repeatCount.ToString();

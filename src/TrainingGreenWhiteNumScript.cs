@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,12 +23,7 @@ public class TrainingGreenWhiteNumScript : GreenWhiteNumScript
      */
     public override void OnChangeWhiteNum()
     {
-        int whiteNum;
-        try
-        {
-            whiteNum = int.Parse(whiteNumInput.text);
-        }
-        catch (Exception e) when (e is FormatException || e is OverflowException)
+        if (!int.TryParse(whiteNumInput.text, out var whiteNum))
         {
             whiteNum = MIN_WHITE_NUM;
             whiteNumInput.text = whiteNum.ToString();
