@@ -23,7 +23,7 @@ public class JudgeAdjustScript : MonoBehaviour
         // 判定オフセットが更新されたらラインも見た目反映する
         trainingConfig.judgeAdjustSeconds.SkipLatestValueOnSubscribe().Subscribe(adjustSeconds => {
             inputNoteLaneContainerScript.adjustSeconds.Value = adjustSeconds;
-            inputNoteLaneContainerScript.UpdatePosition2();
+            inputNoteLaneContainerScript.RefreshPosition();
         });
     }
 

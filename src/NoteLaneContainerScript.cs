@@ -395,7 +395,7 @@ public class NoteLaneContainerScript : MonoBehaviour
         UpdatePosition(timeKeeperScript.secondsFromStart - playStartTime);
     }
 
-    public virtual void UpdatePosition2()
+    public virtual void RefreshPosition()
     {
         // Applies the last position again, so a greenNum change that alters highSpeed can be shown
         // while paused.

@@ -119,7 +119,7 @@ public class TrainingNoteLaneContainerScript : NoteLaneContainerScript
     public void ScrollToTime(float end)
     {
         Pause();
-        // playStartTime is subtracted here and UpdatePosition2 reuses the same offset, so both
+        // playStartTime is subtracted here and RefreshPosition reuses the same offset, so both
         // stay consistent with auto-scroll.
         UpdatePosition(end - playStartTime);
     }
