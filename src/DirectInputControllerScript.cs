@@ -201,7 +201,7 @@ public class DirectInputControllerScript : MonoBehaviour
 
         // 反応を返す
         // 上
-        bool res = (int)direction == (int)JoyStickAxisDirection.UP && directionVal == AXIS_DIRECTION_PLUS
+        bool res = direction == JoyStickAxisDirection.UP && directionVal == AXIS_DIRECTION_PLUS
             || direction == JoyStickAxisDirection.DOWN && directionVal == AXIS_DIRECTION_MINUS;
         // 重複して反応しないように前回値を変更
         if (res)
