@@ -18,8 +18,7 @@ public class ChargeNoteScript : NoteScript
         var worldZeroPoint = mainCamera.ScreenToWorldPoint(new Vector3(0, 0, 0));
         // Adding the world point of the screen origin makes the scale convert to a screen-space
         // size rather than a position.
-        var v = this.gameObject.transform.lossyScale + worldZeroPoint;
-        var sizeDelta = (Vector2)mainCamera.WorldToScreenPoint(v);
+        Vector2 sizeDelta = mainCamera.WorldToScreenPoint(this.gameObject.transform.lossyScale + worldZeroPoint);
         outline.GetComponent<RectTransform>().sizeDelta = sizeDelta + new Vector2(0, -noteHeight + OVERLAP_OFFSET);
     }
 

@@ -233,8 +233,7 @@ public class NoteLaneContainerScript : MonoBehaviour
 
     protected GameObject CreateLaneSeparator()
     {
-        var lane = Instantiate(laneSeparator, laneSeparatorPanel.transform);
-        return lane;
+        return Instantiate(laneSeparator, laneSeparatorPanel.transform);
     }
 
     /// <summary>

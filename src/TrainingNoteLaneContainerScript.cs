@@ -65,14 +65,12 @@ public class TrainingNoteLaneContainerScript : NoteLaneContainerScript
 
     public void AddBarLine(float time)
     {
-        var v = AddBarLine(barLine, time).GetComponent<NoteScript>();
-        Destroy(v);
+        Destroy(AddBarLine(barLine, time).GetComponent<NoteScript>());
     }
 
     public void AddLastBarLine(float time)
     {
-        var note = AddBarLine(lastBarLine, time).GetComponent<NoteScript>();
-        Destroy(note);
+        Destroy(AddBarLine(lastBarLine, time).GetComponent<NoteScript>());
     }
 
     private GameObject AddNote(int lanesIndex, Lane key, GameObject prefab, GameObject lane, float time)

@@ -84,8 +84,7 @@ public class WindowSizeScript : MonoBehaviour
         var frameSize = footerRect.sizeDelta.y + buttonsRect.sizeDelta.y;
         // Inverse of SetLaneSize: window height 700 with the same bars stores lane height 600;
         // fractions are truncated.
-        var _height = (int) (height - frameSize);
-        SetWindowSizeText(width, _height);
+        SetWindowSizeText(width, (int) (height - frameSize));
     }
 
     private void SetWindowSizeText(int width, int height)
