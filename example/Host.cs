@@ -296,7 +296,7 @@ public class Host
     /// <summary>Each lane's notes inside the lane panel, newest first: time, screen x of the centre and y of the bottom, height in pixels.</summary>
     static void ShowLanes(StringBuilder text, NoteLaneContainerScript container)
     {
-        var panel = (RectTransform)container.transform.parent.GetComponent<NoteLaneContainerParentScript>().laneContentPanel;
+        var panel = container.transform.parent.GetComponent<NoteLaneContainerParentScript>().laneContentPanel;
         float bottom = panel.position.y - panel.sizeDelta.y / 2, top = panel.position.y + panel.sizeDelta.y / 2;
         var camera = Camera.main;
         text.AppendLine($"lanes {container.name} (highSpeed {container.highSpeed.Value:0.##}, {container.noteShownSeconds.Value:0.##}s shown)");
@@ -304,7 +304,7 @@ public class Host
             .GetField("laneAndSeparators", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(container);
         for (var i = 0; i < groups.Count; i++)
         {
-            var lanes = ((System.Collections.IDictionary)groups[i]);
+            var lanes = (System.Collections.IDictionary)groups[i];
             var shared = new Dictionary<GameObject, List<string>>();
             foreach (System.Collections.DictionaryEntry entry in lanes)
             {

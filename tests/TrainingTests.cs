@@ -35,7 +35,7 @@ public class TrainingTests
         var lanes = UnityEngine.Object.FindObjectOfType<TrainingNoteLaneContainerScript>();
         var hs = lanes.highSpeed.Value;
         var notes = lanes.GetComponentsInChildren<SpriteRenderer>().Where(r => r.name.EndsWith("Note")).Select(r => r.transform)
-            .Select(n => (n.name, n.parent.transform.localPosition.x, time: MathF.Round(n.localPosition.y / hs, 2), length: n.name.Contains("Charge") ? MathF.Round(n.localScale.y / hs, 2) : 0))
+            .Select(n => (n.name, n.parent.localPosition.x, time: MathF.Round(n.localPosition.y / hs, 2), length: n.name.Contains("Charge") ? MathF.Round(n.localScale.y / hs, 2) : 0))
             .OrderBy(n => n.time).ThenBy(n => n.name).ToList();
         float Lane(string noteName, float time) => notes.Single(n => n.name == noteName && n.time == time).x;
         Assert.Equal(new[] { 0, 1, 1.5f, 1.5f, 1.72f, 2.5f, 2.5f, 2.84f, 3.5f, 4, 5, 5.5f, 5.5f, 5.72f, 6.5f, 6.5f, 6.84f, 7.5f }, notes.Select(n => n.time));
